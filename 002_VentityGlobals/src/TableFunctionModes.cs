@@ -1,0 +1,9 @@
+namespace VentityGlobals
+{
+    /// <summary>
+    /// Has no members in this code.
+    /// </summary>
+    public class TableFunctionModes
+    {
+    }
+}
