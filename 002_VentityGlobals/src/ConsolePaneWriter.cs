@@ -11,7 +11,7 @@ namespace VentityGlobals
         /// Messages on a channel that is not in the enabled set are dropped. Reporting is never
         /// enabled here, and Profiling is enabled only under a debugger.
         /// </summary>
-        public enum Channel { Profiling, ModelExecution, DataLoading, DataEntityType, DataExporting, DataFormatter, Reporting }
+        public enum Channel { Profiling, ModelExecution, DataLoading, DataEntityType, DataExporting, DataFormatter, Reporting, Warning }
         
         public event EventHandler<TextChangedEventArgs> TextChanged;
 
@@ -29,6 +29,7 @@ namespace VentityGlobals
             _enabledChannels.Add(Channel.DataEntityType);
             _enabledChannels.Add(Channel.DataExporting);
             _enabledChannels.Add(Channel.DataFormatter);
+            _enabledChannels.Add(Channel.Warning);
         }
 
         public string Text => _contents.ToString();

@@ -1,11 +1,8 @@
 using System;
-using XMLFunctions;
 using VentityGlobals;
-using JalsaRio.Math;
 using System.Linq;
 using System.Collections.Generic;
 using VE_Primitives.Model;
-using VE_Primitives.Runtime;
 using VE_Primitives.Variables;
 using VE_Primitives.Attributes;
 using VentityGlobals.CommonModelStructure;

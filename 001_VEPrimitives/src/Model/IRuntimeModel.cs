@@ -70,7 +70,7 @@ namespace VE_Primitives.Model
         void Deactivate<T>(T dearlyDeparted)
             where T : VE_EntityTypeBase;
 
-        CommonModelStructure.IModelRunConfig ActiveRunConfig { get; set; }
+        VentityGlobals.CommonModelStructure.IModelRunConfig ActiveRunConfig { get; set; }
         List<IModelInputData> RuntimeInputData { get; set; }
         List<IModelTimeSeriesData> TimeSeriesData { get; set; }
         List<int> DataTimeSlices { get; set; }

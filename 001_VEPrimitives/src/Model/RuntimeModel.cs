@@ -593,6 +593,7 @@ namespace VE_Primitives.Model
         /// Turning logging on creates the log on first use. The two log methods below assume it
         /// exists.
         /// </summary>
+        private bool _actionLoggingEnabled;
         public bool ActionLoggingEnabled
         {
             get { return _actionLoggingEnabled; }
@@ -1115,7 +1116,7 @@ namespace VE_Primitives.Model
             return 0;
         }
 
-        public virtual IEnumerable<string> GetSingularEntityTypes()
+        public virtual List<string> GetSingularEntityTypes()
         {
             return null;
         }

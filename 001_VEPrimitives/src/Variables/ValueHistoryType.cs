@@ -1,7 +1,6 @@
 using System;
 
 using VE_Primitives.Entity;
-using VE_Primitives.Functions;
 using VE_Primitives.Model;
 
 namespace VE_Primitives.Variables
