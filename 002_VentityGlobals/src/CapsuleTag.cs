@@ -204,9 +204,10 @@ namespace VentityGlobals
         /// <returns>Whether or not the capsule descends from the ancestor capsule.</returns>
         public bool DescendsFrom(CapsuleTag ancestorTag)
         {
-            // This is a plain string prefix test. "Car" matches "Carriage.x" as well as "Car.x",
-            // and a tag descends from itself.
-            return this._targetPath.StartsWith(ancestorTag._targetPath);
+            // The ancestor is the whole path or the path followed by the delimiter: "Car" matches
+            // "Car.x" but not "Carriage.x", and a tag descends from itself.
+            return this._targetPath == ancestorTag._targetPath ||
+                   this._targetPath.StartsWith(ancestorTag._targetPath + PathDelimiter);
         }
 
         /// <summary>
@@ -231,7 +232,7 @@ namespace VentityGlobals
 
             // Swaps the ancestor's path prefix. For example, "A.b.c" with old "A.b" and new "A.z"
             // gives "A.z.c", and the type is kept.
-            if (myPath.StartsWith(ancestorOldPath)) // Is the ancestor an ancestor of this capsule?
+            if (myPath.StartsWith(ancestorOldPath + PathDelimiter)) // Is the ancestor an ancestor of this capsule?
             {
                 //Yes. Create a tag with the ancestor's new path and append the rest of this tag's original path.
                 return new CapsuleTag(TargetType, ancestorNewPath + myPath.Substring(ancestorOldPath.Length));

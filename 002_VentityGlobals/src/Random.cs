@@ -163,7 +163,7 @@ namespace VentityGlobals
     {
         public static double sample(double p, double n)
         {
-            return Convert.ToDouble(MathNet.Numerics.Distributions.NegativeBinomial.Sample(DistroRandomSource.Instance.StandardSource, p, n));
+            return Convert.ToDouble(MathNet.Numerics.Distributions.NegativeBinomial.Sample(DistroRandomSource.Instance.StandardSource, n, p));
         }
     }
 

@@ -40,8 +40,8 @@ namespace VentityGlobals
             FinishAt = finishAfter;
             // The 0.00001 nudge makes 2.9999999 truncate to 3 rather than 2.
             IntegralPeriodCount = (int)(customPeriodCount + 0.00001);
-            // A fractional count such as 0.25 gives CycleLength 4, so every fourth tick snaps back
-            // to StartingDay. A count of 0 counts as integral, so nothing is divided by zero.
+            // A fractional count such as 0.25 gives CycleLength 4, so every fourth tick snaps
+            // forward to StartingDay. A count of 0 counts as integral, so nothing is divided by zero.
             if (Math.Abs(IntegralPeriodCount - customPeriodCount) > 0.0001)
             {
                 IntegralPeriodCount = 0;
@@ -63,12 +63,14 @@ namespace VentityGlobals
                 default:
                     var tick = currentsimDateTime + TimeSpanInterval;
                     CycleCounter++;
-                    // Throws ArgumentOutOfRangeException when StartingDay is past the end of the
-                    // tick's month, such as 31 in April.
+                    // Every CycleLength-th tick snaps forward to StartingDay of the first month whose
+                    // StartingDay is after the current time. Throws ArgumentOutOfRangeException when
+                    // StartingDay is past the end of that month, such as 31 in April.
                     if (CycleCounter == CycleLength)
                     {
                         CycleCounter = 0;
-                        tick = tick.Month == currentsimDateTime.Month ? new DateTime(tick.Year, tick.Month, StartingDay) : new DateTime(tick.Year, tick.Month, StartingDay);
+                        var month = currentsimDateTime.Day >= StartingDay ? currentsimDateTime.AddMonths(1) : currentsimDateTime;
+                        tick = new DateTime(month.Year, month.Month, StartingDay);
                     }
 
                     return tick;

@@ -11,6 +11,12 @@ namespace VentityGlobals
     public class VentityEvaluationDialog : Infralution.Licensing.Forms.EvaluationDialog
     {
         private Label urlLabel;
+
+        public VentityEvaluationDialog()
+        {
+            InitializeComponent();
+        }
+
         private void InitializeComponent()
         {
             this.SuspendLayout();

@@ -116,7 +116,7 @@ namespace VentityRuntimeFunctions
                 return v4;
         }
 
-        [VentityFuncSpec("Min___", "Returns the maximum value from the list of 5 inputs.", "Min(value1, value2, value3, value4, value5)", ObjectIdentifierType.ciFunction)]
+        [VentityFuncSpec("Min___", "Returns the minimum value from the list of 5 inputs.", "Min(value1, value2, value3, value4, value5)", ObjectIdentifierType.ciFunction)]
         public static double Min(double v1, double v2, double v3, double v4, double v5)
         {
             if (v1 < v2 && v1 < v3 && v1 < v4 && v1 < v5)
@@ -1569,7 +1569,7 @@ namespace VentityRuntimeFunctions
                 0.563559473, 0.567494933, 0.571423709, 0.57534542, 0.579259687,
                 0.583166134, 0.587064387, 0.590954073, 0.594834824, 0.598706274,
                 0.602568057, 0.606419814, 0.610261186, 0.614091818, 0.617911357,
-                0.621719457, 0.62551577, 0.629309955, 0.633071673, 0.63683059,
+                0.621719457, 0.62551577, 0.629299955, 0.633071673, 0.63683059,
                 0.640576374, 0.644308699, 0.64802724, 0.651731677, 0.655421697,
                 0.659096986, 0.662757237, 0.666402148, 0.67003142, 0.673644759,
                 0.677241874, 0.680822481, 0.684386299, 0.687933051, 0.691462467,

@@ -361,9 +361,7 @@ namespace VE_Primitives.Attributes
                     if (Owner.MyRuntimeModel.RTModel_InitialLoad)
                     {
                         Owner.ResetReferences();
-                        // Throws if no reset function was passed to the constructor;
-                        // PerformReferenceReset is the null-checked path.
-                        ResetReferencesGenCode();
+                        PerformReferenceReset();
                     }
                 }
             }

@@ -119,8 +119,11 @@ namespace VE_Primitives.Entity
         public int GetDataVariableIndex(string varname)
         {
             int idx = -1;
-            // An unknown name leaves idx at 0 because TryGetValue resets its out value, not at -1.
-            EntityTypeInformation.AllVariableIndexDictionary.TryGetValue(varname, out idx);
+            // TryGetValue sets idx to 0 on a miss, so -1 has to be put back explicitly.
+            if (!EntityTypeInformation.AllVariableIndexDictionary.TryGetValue(varname, out idx))
+            {
+                idx = -1;
+            }
             return idx;
         }
 
@@ -317,10 +320,9 @@ namespace VE_Primitives.Entity
 
                     case ValueHistoryType.Range:
                         int timestartindex = ActiveStartIndex;
-                        // The slot read is offset + active length, one past the last of the active
-                        // slices counted by GetSavedVariableValues.
+                        // The last active slice is at offset + active length - 1.
                         int j = (ActiveEndIndex - timestartindex + 1);
-                        return ResultsValues[ResultOffsets[savedVariableIndex] + j];
+                        return ResultsValues[ResultOffsets[savedVariableIndex] + j - 1];
                 }
             }
             return double.NaN;
@@ -795,6 +797,8 @@ namespace VE_Primitives.Entity
             if (noOfVariables < 1) return;
 
             int currentlength = (ActiveEndIndex - ActiveStartIndex + 1);
+            // Each range variable holds its old length, which the old array's size gives.
+            int oldlength = (ResultsValues.Length - EntityTypeInformation.NumberConstantVariables) / System.Math.Max(1, EntityTypeInformation.NumberHistoryRangeVariables);
             double[] newResults = new double[EntityTypeInformation.NumberConstantVariables + EntityTypeInformation.NumberHistoryRangeVariables * currentlength];
             int[] newResultOffsets = new int[ResultOffsets.Length];
             int currentOffset = 0;
@@ -810,7 +814,7 @@ namespace VE_Primitives.Entity
 
                     case ValueHistoryType.Range:
                         Array.Copy(ResultsValues, ResultOffsets[i], newResults,
-                            currentOffset, currentlength);
+                            currentOffset, oldlength);
                         newResultOffsets[i] = currentOffset;
                         currentOffset = currentOffset + currentlength;
                         continue;

@@ -112,6 +112,8 @@ namespace VE_Primitives.Model
                             if (minTime < OverallMinimumTime)
                                 OverallMinimumTime = minTime;
 
+                            entity.Initialize();
+
                         }
                     }
                 }

@@ -241,7 +241,7 @@ namespace VE_Primitives.Model
 
             this.PrepareCategoryTables();
             // Copies the model's time stamps into the saved "Time" variable of the "model" entity,
-            // if it has one. An offset of 0 or less leaves the values untouched.
+            // if it has one. A negative offset leaves the values untouched.
             VE_EntityTypeBase modelTimeControlEntity = GetEntity("model", "");
             if (modelTimeControlEntity != null )
             {
@@ -249,7 +249,7 @@ namespace VE_Primitives.Model
                 if( index >= 0)
                 {
                     var tOffset = modelTimeControlEntity.ResultOffsets[index];
-                    if ( tOffset > 0)
+                    if ( tOffset >= 0)
                     {
                         System.Array.Copy(ModelTimeControl.TimeStamps, 0,
                             modelTimeControlEntity.ResultsValues, tOffset, ModelTimeControl.TimeStamps.Length);
@@ -262,9 +262,9 @@ namespace VE_Primitives.Model
 
             this.ProcessOneSlice_GC(currentTimeSlice);
 			EndOfCycle = false;
-			// Unlike PerformOneTimeSliceNonZero, this step does not advance the static
-			// VE_PrimitiveBase time stamp. Only the slice counter is kept in step here.
+			// As in PerformOneTimeSliceNonZero, the instance and static clocks advance together.
 			this.RTModel_CurrentTimeStamp = this.RTModel_CurrentTimeStamp +this.RTModel_RelativeTimeStep;
+			VE_PrimitiveBase.RTModel_CurrentTimeStamp += RTModel_RelativeTimeStep;
 			RTModel_CurrentTimeSlice++;
 			VE_PrimitiveBase.RTModel_CurrentTimeSlice++;
         }

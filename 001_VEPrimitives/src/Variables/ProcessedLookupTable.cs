@@ -205,7 +205,7 @@ public class ProcessedLookupTable : IProcessedLookupTable
 	public double GetYValueExtrapolate(double x, ref int index)
 	{
 		if (x < XValues[1])
-			return Intersect[1] + ((x - XValues[1]) * Slope[1]);
+			return Intersect[1] + (x * Slope[1]);
 		if (x > XValues[Tablesize - 2])
 			return Intersect[Tablesize - 3] + (x * Slope[Tablesize - 3]);
 
@@ -224,8 +224,9 @@ public class ProcessedLookupTable : IProcessedLookupTable
 		while (XValues[index + 1] < (x + Delta))
 			index++;
 
-		// Landing on either sentinel means x is outside the data range, so the result is NaN.
-		if (index == 0 || index == Tablesize - 1)
+		// Landing on the left sentinel, or on the last data point with x past it, means x is
+		// outside the data range, so the result is NaN.
+		if (index == 0 || (index == Tablesize - 2 && x > XValues[index]))
 			return double.NaN;
 
 		return Intersect[index] + (Slope[index] * x);
@@ -309,7 +310,7 @@ public class ProcessedLookupTable : IProcessedLookupTable
 					if (YValues[i] < (y + Delta))
 					{
 						double zFactor = (XValues[i] - XValues[i - 1]);
-						double yFactor = (y - YValues[i]) / (YValues[i - 1] - YValues[i]);
+						double yFactor = (YValues[i - 1] - y) / (YValues[i - 1] - YValues[i]);
 
 						return (XValues[i - 1] + (yFactor * zFactor));
 					}

@@ -66,20 +66,12 @@ public class VE_CategoryLookupTable
 		if (maxcount == 0)
 			return 0;
 
-		// With ascending bounds this first loop only moves when value is below the lowest bound,
-		// and then walks to the end.
-		while ((index < maxcount) && (CategoryLookupArray[index].LowerValue > value))
+		// Walks up while the next bound is at or below value, so a value below every bound stays
+		// on the first category.
+		while ((index + 1 < maxcount) && (CategoryLookupArray[index + 1].LowerValue <= value))
 		{
 			index++;
 		}
-		while ((index < maxcount) && (CategoryLookupArray[index].LowerValue < value))
-		{
-			index++;
-		}
-		if (index > 0)
-			index--;
-		if (index >= maxcount)
-			index = maxcount - 1;
 		return CategoryLookupArray[index].EntryStringIndex;
 	}
 }
