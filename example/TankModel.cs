@@ -12,16 +12,20 @@ namespace VentityExample
     // singleton and one entity type, Tank, keyed by name, whose Stock grows by its Rate.
 
     /// <summary>
-    /// The run's settings and its saved Time. The runtime finds it by the type name "model".
+    /// The run's saved Time and its settings. The runtime finds it by the type name "model" and copies
+    /// the time stamps into Time.
     /// </summary>
     public class model : VE_EntityType<model>
     {
         public static readonly VE_EntityTypeInformationBase TypeInformation = TankModel.MakeTypeInformation("model",
-            new[] { "Initial Time", "Final Time", "Time Step", "Time" },
-            new[] { ValueHistoryType.Constant, ValueHistoryType.Constant, ValueHistoryType.Constant, ValueHistoryType.Range },
+            new[] { "Time", "Initial Time", "Final Time", "Time Step" },
+            new[] { ValueHistoryType.Range, ValueHistoryType.Constant, ValueHistoryType.Constant, ValueHistoryType.Constant },
             new string[0]);
 
-        public double[] Settings = new double[3];
+        /// <summary>
+        /// Initial Time, Final Time and Time Step by variable index; slot 0 is Time's.
+        /// </summary>
+        public double[] Settings = new double[4];
 
         public model(IRuntimeModel runtimeModel) : base(runtimeModel, null, "model")
         {
@@ -41,7 +45,7 @@ namespace VentityExample
 
         public void Store(int slice)
         {
-            for (int i = 0; i < Settings.Length; i++)
+            for (int i = 1; i < Settings.Length; i++)
                 ResultsValues[ResultOffsets[i]] = Settings[i];
         }
     }
