@@ -168,6 +168,14 @@ namespace VE_Primitives.Collections
             return DictionaryUtils.GetValueOrNull(AllContainedEntitiesDictionaryU, key);
         }
 
+        /// <summary>
+        /// The first active member, or null when there is none.
+        /// </summary>
+        public override VE_EntityTypeBase GetFirstEntityByType()
+        {
+            return ActiveArray.FirstOrDefault();
+        }
+
         public T GetEntity(string key)
         {
             // Looks up the string index, so an unknown key may still give a UID, which then maps
