@@ -41,7 +41,7 @@ namespace VentityExample
         public void Add(VModelError error)
         {
             Reported.Add(error.ErrorDescription);
-            Console.WriteLine(error.Severity + ": " + error.ErrorDescription);
+            Console.WriteLine(error.ErrorDescription);
         }
 
         public void CountExtraWarning(VModelError error) { ExtraWarnings++; }

@@ -203,7 +203,6 @@ namespace VentityRuntime.Tests
             Assert.Equal("slice 2 at 2 tanks A,B", model.Log.Last());
             Assert.Equal(new[] { "tank burst", "Execution of model Tanks was halted at simulation time [2] ." },
                 model.ModelErrors.Select(e => e.ErrorDescription));
-            Assert.Equal(VErrorStatus.Fatal, model.ModelErrors.Last().Severity);
             Assert.Equal(new[] { "tank burst" }, task.Reported);
         }
 

@@ -3,15 +3,12 @@ using VentityGlobals.CommonModelStructure;
 namespace VentityModel
 {
     /// <summary>
-    /// Base of the errors and warnings a model reports, with their severity.
+    /// Base of the errors and warnings a model reports.
     /// </summary>
     public abstract class VModelError
     {
-        public VErrorStatus Severity { get; }
-
         protected VModelError(VErrorStatus severity)
         {
-            Severity = severity;
         }
 
         public abstract string SourceDescription { get; }
