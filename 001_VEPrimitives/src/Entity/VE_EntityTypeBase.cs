@@ -797,8 +797,6 @@ namespace VE_Primitives.Entity
             if (noOfVariables < 1) return;
 
             int currentlength = (ActiveEndIndex - ActiveStartIndex + 1);
-            // Each range variable holds its old length, which the old array's size gives.
-            int oldlength = (ResultsValues.Length - EntityTypeInformation.NumberConstantVariables) / System.Math.Max(1, EntityTypeInformation.NumberHistoryRangeVariables);
             double[] newResults = new double[EntityTypeInformation.NumberConstantVariables + EntityTypeInformation.NumberHistoryRangeVariables * currentlength];
             int[] newResultOffsets = new int[ResultOffsets.Length];
             int currentOffset = 0;
@@ -813,6 +811,9 @@ namespace VE_Primitives.Entity
                         continue;
 
                     case ValueHistoryType.Range:
+                        // Each range variable holds its old length, which the old array's size
+                        // gives.
+                        int oldlength = (ResultsValues.Length - EntityTypeInformation.NumberConstantVariables) / EntityTypeInformation.NumberHistoryRangeVariables;
                         Array.Copy(ResultsValues, ResultOffsets[i], newResults,
                             currentOffset, oldlength);
                         newResultOffsets[i] = currentOffset;

@@ -589,11 +589,11 @@ namespace VE_Primitives.Model
 
         public VE_ActionLog VActionLog { get; set; }
 
+        private bool _actionLoggingEnabled;
         /// <summary>
         /// Turning logging on creates the log on first use. The two log methods below assume it
         /// exists.
         /// </summary>
-        private bool _actionLoggingEnabled;
         public bool ActionLoggingEnabled
         {
             get { return _actionLoggingEnabled; }
