@@ -15,8 +15,9 @@ namespace VentityGlobals
         public const uint MULTIKEY_START = 0x40000000;
 
         private readonly RuntimeContext _context;
-        private readonly Dictionary<string, uint> _multiKeyUIDs = new Dictionary<string, uint>();
-        private readonly List<int[]> _multiKeys = new List<int[]>();
+        private readonly Dictionary<string, uint> _uidsByKeys = new Dictionary<string, uint>();
+        private readonly Dictionary<string, uint> _uidsByName = new Dictionary<string, uint>();
+        private readonly List<string> _multiKeyNames = new List<string>();
 
         public UIDManager(RuntimeContext context)
         {
@@ -25,7 +26,7 @@ namespace VentityGlobals
 
         /// <summary>
         /// One key gives the key itself; several give the UID of that combination, made on first
-        /// use.
+        /// use and named by the keys' names joined by commas.
         /// </summary>
         public uint FindUID(params int[] keys)
         {
@@ -34,39 +35,36 @@ namespace VentityGlobals
 
             var combination = string.Join(",", keys);
             uint uid;
-            if (!_multiKeyUIDs.TryGetValue(combination, out uid))
+            if (!_uidsByKeys.TryGetValue(combination, out uid))
             {
-                uid = MULTIKEY_START + (uint)_multiKeys.Count;
-                _multiKeys.Add(keys);
-                _multiKeyUIDs.Add(combination, uid);
+                uid = MULTIKEY_START + (uint)_multiKeyNames.Count;
+                var name = string.Join(",", keys.Select(_context.RuntimeStringManager.GetUserName));
+                _uidsByKeys.Add(combination, uid);
+                _multiKeyNames.Add(name);
+                if (!_uidsByName.ContainsKey(name))
+                    _uidsByName.Add(name, uid);
             }
             return uid;
         }
 
         /// <summary>
-        /// The user name of a single-key UID, or the keys' names joined by commas; null for 0.
+        /// The user name of a single-key UID, or the name of a key combination; null for 0.
         /// </summary>
         public string UIDName(uint uid)
         {
-            var strings = _context.RuntimeStringManager;
             if (uid < MULTIKEY_START)
-                return strings.GetUserName((int)uid);
+                return _context.RuntimeStringManager.GetUserName((int)uid);
 
-            return string.Join(",", _multiKeys[(int)(uid - MULTIKEY_START)].Select(strings.GetUserName));
+            return _multiKeyNames[(int)(uid - MULTIKEY_START)];
         }
 
         /// <summary>
-        /// The UID that UIDName names: a known key combination's, else the name's string index.
+        /// The UID that UIDName names: a key combination's, else the name's string index.
         /// </summary>
         public uint GetUID(string name)
         {
-            var strings = _context.RuntimeStringManager;
-            for (int i = 0; i < _multiKeys.Count; i++)
-            {
-                if (string.Join(",", _multiKeys[i].Select(strings.GetUserName)) == name)
-                    return MULTIKEY_START + (uint)i;
-            }
-            return (uint)strings.GetStringIndex(name);
+            uint uid;
+            return _uidsByName.TryGetValue(name, out uid) ? uid : (uint)_context.RuntimeStringManager.GetStringIndex(name);
         }
     }
 }
