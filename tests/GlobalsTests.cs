@@ -147,6 +147,9 @@ namespace VentityRuntime.Tests
             var bounded = new VentityFuncSpecAttribute("F", "d", "F(x)", ObjectIdentifierType.Numerical, 5, 2);
             var plain = new VentityFuncSpecAttribute("G");
 
+            var min5 = typeof(CustomFunctions).GetMethod("Min", Enumerable.Repeat(typeof(double), 5).ToArray())
+                .GetCustomAttribute<VentityFuncSpecAttribute>();
+            Assert.Equal("Returns the minimum value from the list of 5 inputs.", min5.Description);
             Assert.Equal("Max", max.ShortName);
             Assert.Equal(ObjectIdentifierType.ciFunction, max.ObjectIdentifierType);
             Assert.Equal(5, bounded.MinimumArguments);

@@ -109,14 +109,14 @@ namespace VentityRuntime.Tests
             base.ProcessOneSlice_GC(currenttimeslice);
         }
 
-        public static RecordingModel New(bool calendar, ConsoleTask task = null, int days = 5, params IModelTimeSeriesData[] data)
+        public static RecordingModel New(bool calendar, ConsoleTask task = null)
         {
             var context = new RuntimeContext();
-            var timeControl = context.GetActiveTimeControl(TestSupport.Config(days, calendar));
+            var timeControl = context.GetActiveTimeControl(TestSupport.Config(5, calendar));
             var model = new RecordingModel(context, task ?? new ConsoleTask(), timeControl);
             model.ApplyTimeControlToModel(timeControl);
             model.RuntimeInputData = new List<IModelInputData> { TestSupport.Tanks(context, 0, "A", 100, 5, 2, "B", 10, -1) };
-            model.TimeSeriesData = data.ToList();
+            model.TimeSeriesData = new List<IModelTimeSeriesData>();
             model.FindDataTimeSlices();
             return model;
         }
@@ -211,20 +211,15 @@ namespace VentityRuntime.Tests
         [InlineData(true)]
         public void TimeSeriesAttributesAreAppliedAtTheirSlices(bool calendar)
         {
-            var context = new RuntimeContext();
-            var strings = context.RuntimeStringManager;
+            var model = RecordingModel.New(calendar);
+            var strings = model.MyStringManager;
             Func<double, double> time = t => calendar ? TestSupport.Start.AddDays(t).ToOADate() : t;
             var gauge = new DataEntity
             {
                 EntityTypeIndex = RecordingModel.GaugeType, EntityKey = new EntityKey { Name = "G" },
                 AttributeValues = { Tuple.Create(1, new[] { time(4), time(2) }, new[] { strings.GetStringIndex("High"), strings.GetStringIndex("Low") }) }
             };
-            var timeControl = context.GetActiveTimeControl(TestSupport.Config(5, calendar));
-            var model = new RecordingModel(context, new ConsoleTask(), timeControl);
-            model.ApplyTimeControlToModel(timeControl);
-            model.RuntimeInputData = new List<IModelInputData>();
-            model.TimeSeriesData = new List<IModelTimeSeriesData> { new TimeSeriesData("Gauge", gauge) };
-            model.FindDataTimeSlices();
+            model.TimeSeriesData.Add(new TimeSeriesData("Gauge", gauge));
 
             model.RunTheModel();
 

@@ -31,20 +31,6 @@ namespace VentityRuntime.Tests
             return new RuntimeContext().GetActiveTimeControl(Config(days, calendar));
         }
 
-        /// <summary>
-        /// A tank model with its time axis applied and the given input, ready to run.
-        /// </summary>
-        public static TankModel Model(RuntimeContext context, int days, bool calendar, ConsoleTask task, params InputData[] input)
-        {
-            var timeControl = context.GetActiveTimeControl(Config(days, calendar));
-            var model = new TankModel(context, task, timeControl);
-            model.ApplyTimeControlToModel(timeControl);
-            model.RuntimeInputData = new List<IModelInputData>(input);
-            model.TimeSeriesData = new List<IModelTimeSeriesData>();
-            model.FindDataTimeSlices();
-            return model;
-        }
-
         public static InputData Tanks(RuntimeContext context, params object[] timeNameStockRate)
         {
             var input = new InputData();
