@@ -232,7 +232,7 @@ namespace VentityGlobals
 
             // Swaps the ancestor's path prefix. For example, "A.b.c" with old "A.b" and new "A.z"
             // gives "A.z.c", and the type is kept.
-            if (myPath.StartsWith(ancestorOldPath + PathDelimiter)) // Is the ancestor an ancestor of this capsule?
+            if (DescendsFrom(oldTag)) // Is the ancestor an ancestor of this capsule?
             {
                 //Yes. Create a tag with the ancestor's new path and append the rest of this tag's original path.
                 return new CapsuleTag(TargetType, ancestorNewPath + myPath.Substring(ancestorOldPath.Length));
