@@ -217,7 +217,8 @@ namespace VentityRuntime.Tests
             var gauge = new DataEntity
             {
                 EntityTypeIndex = RecordingModel.GaugeType, EntityKey = new EntityKey { Name = "G" },
-                AttributeValues = { Tuple.Create(1, new[] { time(4), time(2) }, new[] { strings.GetStringIndex("High"), strings.GetStringIndex("Low") }) }
+                AttributeValues = { Tuple.Create(1, new[] { time(4), time(0), time(2) },
+                    new[] { strings.GetStringIndex("High"), strings.GetStringIndex("Start"), strings.GetStringIndex("Low") }) }
             };
             model.TimeSeriesData.Add(new TimeSeriesData("Gauge", gauge));
 
@@ -225,7 +226,7 @@ namespace VentityRuntime.Tests
 
             Assert.True(model.LastGauge.Initialized);
             var level = model.LastGauge.Level;
-            Assert.Equal(new[] { "", "", "Low", "", "High", "", "" }, level.MyValueLog.Values);
+            Assert.Equal(new[] { "Start", "", "Low", "", "High", "", "" }, level.MyValueLog.Values);
         }
 
         [Fact]

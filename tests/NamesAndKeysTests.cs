@@ -16,9 +16,12 @@ namespace VentityRuntime.Tests
             Assert.Equal("cost_dollar_per_hashtag_at_ampersand", VarNameNormalizer.FromUserInputForm("Cost $ per # at @"));
             Assert.Equal("_class", VarNameNormalizer.FromUserInputForm("Class"));
             Assert.Equal("_class", VarNameNormalizer.FromUserInputForm("_class"));
+            Assert.Equal("_class", VarNameNormalizer.FromUserInputForm(" Class"));
+            Assert.Equal("_switch", VarNameNormalizer.FromUserInputForm("Switch_"));
             Assert.Equal("Birth rate", VarNameNormalizer.DiagramTextToItemName(" Birth__rate "));
             Assert.Equal("Birth_Rate", VarNameNormalizer.GeneratedCodeMethodName("Birth Rate"));
             Assert.Equal("_int", VarNameNormalizer.GeneratedCodeMethodName("int"));
+            Assert.Equal("_int", VarNameNormalizer.GeneratedCodeMethodName("int "));
         }
 
         [Fact]

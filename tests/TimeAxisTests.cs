@@ -70,6 +70,8 @@ namespace VentityRuntime.Tests
             Assert.Equal(TestSupport.Start.AddHours(6), fixedStep.GetTimeOfNextTick(TestSupport.Start));
             Assert.Equal(new DateTime(2020, 3, 31), monthly.GetTimeOfNextTick(new DateTime(2020, 1, 31)));
             Assert.Equal(new DateTime(2021, 2, 28), annual.GetTimeOfNextTick(new DateTime(2020, 2, 29)));
+            Assert.Equal(TestSupport.Start.AddHours(6), new VMetronomeFast(TimeSpan.FromHours(1)).GetTimeOfNextTick(TestSupport.Start.AddHours(5)));
+            Assert.Equal(new DateTime(2023, 2, 15), new VMetronomeFast(CustomPeriod.Monthly, 1).GetTimeOfNextTick(new DateTime(2023, 1, 15)));
         }
 
         [Theory]

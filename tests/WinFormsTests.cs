@@ -132,6 +132,10 @@ namespace VentityRuntime.Tests
                     Assert.Equal(new Point(53, 162), Field<Button>(dialog, "installLicenseButton").Location);
                     Assert.Equal(new Point(403, 162), Field<Button>(dialog, "exitButton").Location);
                     Assert.Equal(DialogResult.OK, continueButton.DialogResult);
+                    Assert.Contains("license is needed", Field<Label>(dialog, "messageLabel").Text);
+                    Assert.Equal("Evaluation Reminder", dialog.Text);
+                    var install = Field<Button>(dialog, "installLicenseButton");
+                    Assert.True(install.Width >= TextRenderer.MeasureText(install.Text, install.Font).Width + 10);
 
                     dialog.Show();
 

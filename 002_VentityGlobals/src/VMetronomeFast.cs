@@ -17,7 +17,8 @@ namespace VentityGlobals
         public int CycleLength { get; set; }
         public int CycleCounter { get; set; }
         public TimeControl VTimeControl { get; set; }
-        public VMetronomeFast(TimeSpan period)
+        // The two short forms have no start or finish; they hand their values to the full forms.
+        public VMetronomeFast(TimeSpan period) : this(DateTime.MinValue, DateTime.MaxValue, period)
         {
         }
         public VMetronomeFast(DateTime startAt, DateTime finishAfter, TimeSpan period)
@@ -26,9 +27,8 @@ namespace VentityGlobals
             FinishAt = finishAfter;
         }
         public VMetronomeFast(CustomPeriod period, double customPeriodCount)
+            : this(DateTime.MinValue, DateTime.MaxValue, period, customPeriodCount, TimeSpan.Zero)
         {
-            MyCustomPeriod = period;
-            CustomPeriodCount = customPeriodCount;
         }
         public VMetronomeFast(DateTime startAt, DateTime finishAfter, CustomPeriod period, double customPeriodCount,
                               TimeSpan interval)

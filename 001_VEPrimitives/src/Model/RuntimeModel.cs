@@ -200,11 +200,14 @@ namespace VE_Primitives.Model
             {
                 _nextAttributeChangeTime =
                 InstantiatorOfDataEntities.InstantiateDataEntities_RelativeTime();
+                // Slice zero's attribute values are applied here, as the nonzero slices apply theirs.
+                InstantiatorOfDataEntities.SetAttributesToDataEntities_RelativeTime(currentTimeSlice);
             }
             else
             {
                 _nextAttributeChangeDateTime =
                 InstantiatorOfDataEntities.InstantiateDataEntities_CalendarTime();
+                InstantiatorOfDataEntities.SetAttributesToDataEntities_CalendarTime(currentTimeSlice);
             }
             
             // Singulars are created before data-driven entities so that those entities can connect
