@@ -139,6 +139,9 @@ namespace VentityRuntime.Tests
             Assert.False(sub.IsMemberOf(null));
             Assert.Equal(1, sub.GetCount());
             Assert.Throws<ArgumentException>(() => sub.Add(a));
+            sub.Remove(b);
+            sub.Remove(b.EntityUID);
+            Assert.Equal(1, sub.GetCount());
         }
 
         [Fact]
@@ -231,7 +234,10 @@ namespace VentityRuntime.Tests
             Assert.Equal(22, fish.ReferenceResets);
 
             var log = fish.Colour.MyValueLog;
-            Assert.Equal(new[] { "", "Red", "Blue", "Blue", "Blue", "Red", "Red", "Red", "Red", "Red", "Red", "Red" }, log.Values);
+            Assert.Equal("", log.Values.First());
+            model.RTModel_CurrentTimeSlice = 9;
+            fish.Colour.CurrentValue = "Blue";
+            Assert.Equal(new[] { "", "Red", "Blue", "Blue", "Blue", "Red", "Red", "Red", "Red", "Blue", "Blue", "Blue" }, log.Values);
             Assert.Equal(new HashSet<string> { "Red", "Blue" }, log.DistinctValues);
             log.ResetDistinct();
             Assert.Equal(new HashSet<string> { "", "Red", "Blue" }, log.DistinctValues);
@@ -337,6 +343,7 @@ namespace VentityRuntime.Tests
             Assert.Equal(new[] { 20.0, 60 }, withData.RawDataValues.RawValues);
             Assert.Equal(new[] { 2, 6 }, withData.RawDataValues.RawDataTimes);
             Assert.Equal(TestSupport.Start.AddDays(6), withData.RawDataValues.RawCalendarTimeArray[1]);
+            Assert.Same(withData.RawDataValues, a.RawDataValues[Tank.StockIndex]);
             model.RTModel_CurrentTimeSlice = 3;
             Assert.Equal(30, withData.CurrentValue);
             Assert.Equal("Tank[A].Stock", withData.FullyQualifiedName);
@@ -344,6 +351,13 @@ namespace VentityRuntime.Tests
             Assert.Equal(new[] { 0.0, 0, double.NaN, double.NaN, double.NaN }, history.Take(5));
             Assert.Same(raw.RawDataValues, b.RawDataValues[Tank.StockIndex]);
             Assert.Equal(new double[7], zeros.InterpolatedValues);
+
+            // A later data set that holds the entity but not the variable leaves the earlier data in place.
+            var withoutStock = new DataEntity { EntityKey = new EntityKey { Time = double.MinValue, CalendarTime = DateTime.MinValue, Name = "A", UId = a.EntityUID } };
+            model.TimeSeriesData.Add(new TimeSeriesData("Tank", withoutStock));
+            Assert.Equal(new[] { 20.0, 60 }, new VE_DataVariable(Tank.StockIndex, a, "Stock", DataInterpolationType.Straight).RawDataValues.RawValues);
+            model.TimeSeriesData = null;
+            Assert.Equal(0, new VE_DataVariable(Tank.RateIndex, b, "Rate", DataInterpolationType.Forwards, new double[9], 0).CurrentValue);
         }
 
         [Fact]

@@ -109,10 +109,10 @@ namespace VentityRuntime.Tests
             base.ProcessOneSlice_GC(currenttimeslice);
         }
 
-        public static RecordingModel New(bool calendar, ConsoleTask task = null)
+        public static RecordingModel New(bool calendar, ConsoleTask task = null, double step = 1)
         {
             var context = new RuntimeContext();
-            var timeControl = context.GetActiveTimeControl(TestSupport.Config(5, calendar));
+            var timeControl = context.GetActiveTimeControl(TestSupport.Config(5, calendar, step));
             var model = new RecordingModel(context, task ?? new ConsoleTask(), timeControl);
             model.ApplyTimeControlToModel(timeControl);
             model.RuntimeInputData = new List<IModelInputData> { TestSupport.Tanks(context, 0, "A", 100, 5, 2, "B", 10, -1) };
@@ -169,6 +169,12 @@ namespace VentityRuntime.Tests
             Assert.Equal(new[] { 0.0, 1, 2, 3, 4, 5 }, time.GetSavedVariableValues("Time"));
             Assert.Equal(new[] { 100.0, 105, 110, 115, 120, 125 }, model.EntityWithName<Tank>("A").GetSavedVariableValues("Stock"));
             Assert.Equal(new[] { 0.0, 0, 10, 9, 8, 7 }, model.EntityWithName<Tank>("B").GetSavedVariableValues("Stock"));
+
+            // Eight steps of a tenth add up to 0.7999999999999999; a tank due at 0.8 arrives at slice 8.
+            var tenths = RecordingModel.New(calendar, step: 0.1);
+            tenths.RuntimeInputData = new List<IModelInputData> { TestSupport.Tanks(tenths.MyRuntimeContext, 0.8, "C", 1, 1) };
+            tenths.FindDataTimeSlices();
+            Assert.Equal(new[] { 8 }, tenths.DataTimeSlices);
         }
 
         [Fact]
@@ -207,17 +213,20 @@ namespace VentityRuntime.Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void TimeSeriesAttributesAreAppliedAtTheirSlices(bool calendar)
+        [InlineData(false, 1)]
+        [InlineData(true, 1)]
+        [InlineData(false, 0.1)]
+        public void TimeSeriesAttributesAreAppliedAtTheirSlices(bool calendar, double step)
         {
-            var model = RecordingModel.New(calendar);
+            var model = RecordingModel.New(calendar, step: step);
             var strings = model.MyStringManager;
-            Func<double, double> time = t => calendar ? TestSupport.Start.AddDays(t).ToOADate() : t;
+            // Data times as data states them: in tenths, 0.3 (not 3 * 0.1), applied at slice 3,
+            // whose time is 0.30000000000000004.
+            Func<double, double> time = t => calendar ? TestSupport.Start.AddDays(t).ToOADate() : t / (1 / step);
             var gauge = new DataEntity
             {
                 EntityTypeIndex = RecordingModel.GaugeType, EntityKey = new EntityKey { Name = "G" },
-                AttributeValues = { Tuple.Create(1, new[] { time(4), time(0), time(2) },
+                AttributeValues = { Tuple.Create(1, new[] { time(4), time(0), time(3) },
                     new[] { strings.GetStringIndex("High"), strings.GetStringIndex("Start"), strings.GetStringIndex("Low") }) }
             };
             model.TimeSeriesData.Add(new TimeSeriesData("Gauge", gauge));
@@ -226,7 +235,10 @@ namespace VentityRuntime.Tests
 
             Assert.True(model.LastGauge.Initialized);
             var level = model.LastGauge.Level;
-            Assert.Equal(new[] { "Start", "", "Low", "", "High", "", "" }, level.MyValueLog.Values);
+            var values = level.MyValueLog.Values.ToArray();
+            Assert.Equal(new[] { "Start", "", "", "Low", "High" }, values.Take(5));
+            Assert.Equal(model.RTModel_NumberOfTimeSlices + 2, values.Length);
+            Assert.All(values.Skip(5), v => Assert.Equal("", v));
         }
 
         [Fact]

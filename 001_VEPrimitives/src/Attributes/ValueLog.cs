@@ -51,21 +51,27 @@ namespace VE_Primitives.Attributes
             get
             {
                 var ndx = 0;
-                // A temporary sentinel at m_slots ends the last run; it is removed only after full
-                // enumeration, so stopping early leaves it in the list.
+                // A temporary sentinel at m_slots ends the last run; it is removed when the
+                // enumeration ends, also when a caller stops early.
                 m_values.Add(new RLLValue() {attributeValue = string.Empty, startingTimeSlice = m_slots});
                 RLLValue cursor;
                 RLLValue next;
-                do
+                try
                 {
-                    cursor = m_values[ndx++];
-                    next = m_values[ndx];
-                    for (var current = cursor.startingTimeSlice; current < next.startingTimeSlice; current++)
+                    do
                     {
-                        yield return cursor.attributeValue;
-                    }
-                } while (next.startingTimeSlice < m_slots);
-                m_values.RemoveAt(ndx);
+                        cursor = m_values[ndx++];
+                        next = m_values[ndx];
+                        for (var current = cursor.startingTimeSlice; current < next.startingTimeSlice; current++)
+                        {
+                            yield return cursor.attributeValue;
+                        }
+                    } while (next.startingTimeSlice < m_slots);
+                }
+                finally
+                {
+                    m_values.RemoveAt(m_values.Count - 1);
+                }
             }
         }
 

@@ -53,11 +53,11 @@ namespace VE_Primitives.Collections
 
         public virtual void Add(T item)
         {
-            // Add throws on a duplicate UID, but only after the count has gone up; use AddSafe
-            // when the item may already be a member.
-            _MyCount++;
+            // Add throws on a duplicate UID before the count goes up; use AddSafe when the item
+            // may already be a member.
             ActiveArrayIsCurrent = false;
             etbDictU.Add(item.EntityUID,item);
+            _MyCount++;
         }
 
         public virtual void AddSafe(T item)
@@ -72,18 +72,18 @@ namespace VE_Primitives.Collections
 
         public virtual void Remove(T item)
         {
-            // The count drops even when the item was not a member.
-            _MyCount--;
+            // The count drops only when the item was a member.
             ActiveArrayIsCurrent = false;
-            etbDictU.Remove(item.EntityUID);
+            if (etbDictU.Remove(item.EntityUID))
+                _MyCount--;
         }
 
         public void Remove(uint entityUID)
         {
-            // The count drops even when no member has this UID.
-            _MyCount--;
+            // The count drops only when a member has this UID.
             ActiveArrayIsCurrent = false;
-            etbDictU.Remove(entityUID);
+            if (etbDictU.Remove(entityUID))
+                _MyCount--;
         }
 
         public override double GetCount()

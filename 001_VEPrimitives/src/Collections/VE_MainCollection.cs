@@ -135,6 +135,7 @@ namespace VE_Primitives.Collections
                     break;
                 }
                 m_instanceNdx++;
+                MyRuntimeModel.RTModel_MainArraysAreSafe = false;
             }
 
             item.EntityUID = EUID;

@@ -322,11 +322,14 @@ namespace VE_Primitives.Model
             //At runtime then pair up hashcode with corresponding time in the map with the entity, with its time
             for (double t = myStartime; t <= myEndtime + timestep; t += timestep)
             {
-                //Pair up with sorted runtime times
-                if (sortedAttributeTime.Contains(t))
+                //Pair up with sorted runtime times. t gathers rounding error from the repeated
+                //additions (0.1 added three times is not 0.3), so a data time within a millionth
+                //of a step matches.
+                int match = Array.FindIndex(sortedAttributeTime, time => Math.Abs(time - t) < timestep * 1e-6);
+                if (match >= 0)
                 {
                     //Translate the time back to a hashcode for the attribute at this time
-                    int valueIndex = sortedAttributeData[Array.IndexOf(sortedAttributeTime, t)];
+                    int valueIndex = sortedAttributeData[match];
                     //This is for adding an attribute change if the time matches
                     AddObjectRelativeTime(entity, attributeIndex, t, valueIndex); //Runtime Time here, to map to it.
                 }

@@ -412,7 +412,10 @@ namespace VE_Primitives.Model
                         for (int k = dataTimeSliceIndex[j]; k < sortedKeysOfMapEntitiesByTime.Length; k++)
                         {
                             var keyDate = sortedKeysOfMapEntitiesByTime[k];
-                            if (keyDate <= time)
+                            // Time stamps gather rounding error from repeated additions (eight
+                            // steps of 0.1 give 0.7999999999999999), so a key within a millionth
+                            // of a step above the slice time arrives at that slice.
+                            if (keyDate <= time + timeControl.RelativeTimeStep * 1e-6)
                             {
                                 mapValuesAtThisTimeslice.Add(keyDate);
                                 dataTimeSlices.Add(i);
@@ -1013,10 +1016,10 @@ namespace VE_Primitives.Model
             _mReInitializeReferencesList.Add(vetb);
         }
         /// <summary>
-        /// Entities that return true or throw are not retried. Returning true queues the entity for
-        /// the next pass. An exception is ignored, or it becomes a warning when givewarnings is
-        /// set, and after about a dozen warnings the loop stops early. Initialization stays
-        /// required only while entities remain queued.
+        /// Returning true queues the entity for the next pass. An exception queues it too when
+        /// givewarnings is not set; when it is set, the exception becomes a warning, and after
+        /// about a dozen warnings the loop stops early. Initialization stays required only while
+        /// entities remain queued.
         /// </summary>
         public void ProcessInitializeReferences(bool givewarnings = false)
         {
@@ -1040,6 +1043,10 @@ namespace VE_Primitives.Model
                         {
                             break;
                         }
+                    }
+                    else
+                    {
+                        AddToReInitializeReferences(_mInitializeReferencesList[index]);
                     }
 
                 }

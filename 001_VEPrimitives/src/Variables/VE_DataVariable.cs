@@ -117,7 +117,8 @@ public class VE_DataVariable
 		var typeName = FindNameOfEntityType(datavariableOwner.GetEntityTypeName());
 		if (timeSeriesData != null)
 		{
-			// All data sets are searched, and a later match replaces an earlier one.
+			// All data sets are searched, and a later match that holds this variable replaces an
+			// earlier one.
 			foreach (var modelTimeSeriesData in timeSeriesData)
 			{
 				if (modelTimeSeriesData.MapDataEntitiesByEntityTypeName.ContainsKey(typeName))
@@ -125,31 +126,31 @@ public class VE_DataVariable
 					var dte = modelTimeSeriesData.MapDataEntitiesByEntityTypeName[typeName];
 					if (dte.DataEntities.ContainsKey(ek))
 					{
-						pickedDataEntity = dte.DataEntities[ek];
-						if (pickedDataEntity.VariableInterpolatedValues.ContainsKey(variableIndex))
+						var dataEntity = dte.DataEntities[ek];
+						if (dataEntity.VariableInterpolatedValues.ContainsKey(variableIndex))
 						{
+							pickedDataEntity = dataEntity;
 							InterpolatedValues = pickedDataEntity.VariableInterpolatedValues[variableIndex][interpolationType];
 						}
 					}
 				}
 			}
-
-			// With timeSeriesData null, neither branch runs, and InterpolatedValues and
-			// RawDataValues stay unset.
-			if (InterpolatedValues != null)
-			{
-				RawDataValues = CreateRawData(variableIndex, pickedDataEntity, datavariableOwner);
-			}
-			else
-			{
-				// With no data, the variable reads NaN for RawRaw and zeros for the other types
-				// (see GetNanRawData).
-				RawDataValues = GetNanRawData(datavariableOwner.MyRuntimeModel, interpolationType);
-
-				InterpolatedValues = RawDataValues.AlignedValues;
-				datavariableOwner.RawDataValues[variableIndex] = RawDataValues;
-			}
 		}
+
+		// With timeSeriesData null, or no data set holding this variable, the NaN data is used.
+		if (InterpolatedValues != null)
+		{
+			RawDataValues = CreateRawData(variableIndex, pickedDataEntity, datavariableOwner);
+		}
+		else
+		{
+			// With no data, the variable reads NaN for RawRaw and zeros for the other types
+			// (see GetNanRawData).
+			RawDataValues = GetNanRawData(datavariableOwner.MyRuntimeModel, interpolationType);
+
+			InterpolatedValues = RawDataValues.AlignedValues;
+		}
+		datavariableOwner.RawDataValues[variableIndex] = RawDataValues;
 	}
 
 	private RawData CreateRawData(int variableIndex, IDataEntity dataEntity,

@@ -21,6 +21,8 @@ namespace VE_Primitives.Variables
         /// </summary>
         public RuntimeModel MyRuntimeModel;
 
+        private bool warninggiven;
+
         //Only wanted the constructor and a getter
 
         /// <summary>
@@ -47,9 +49,12 @@ namespace VE_Primitives.Variables
                     // not cached, so every get retries the lookup.
                     TargetEntity = MyRuntimeModel.GetSingleton(t) as T; //if this is somehow wrong we will get a null
 
-                    if (TargetEntity == null)
+                    // The warning is given once, as VE_Reference gives its null-reference warning.
+                    if (TargetEntity == null && !warninggiven)
                     {
                         string warning = string.Format("Note - the value of the referred-to-reference of {0} is null. This may be a contributing factor to other errors and warnings.", t);
+                        MyRuntimeModel.AddWarning(warning, this);
+                        warninggiven = true;
                     }
                 }
                 return TargetEntity;
