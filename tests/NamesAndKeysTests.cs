@@ -13,7 +13,7 @@ namespace VentityRuntime.Tests
         public void UserInputBecomesRuntimeNames()
         {
             Assert.Equal("birth_rate", VarNameNormalizer.FromUserInputForm("  Birth  Rate_"));
-            Assert.Equal("cost_dollar_per_hashtag_at_ampersand", VarNameNormalizer.FromUserInputForm("Cost $ per # at @"));
+            Assert.Equal("cost_dollar_per_hashtag_at_home", VarNameNormalizer.FromUserInputForm("Cost $ per # @ home"));
             Assert.Equal("_class", VarNameNormalizer.FromUserInputForm("Class"));
             Assert.Equal("_class", VarNameNormalizer.FromUserInputForm("_class"));
             Assert.Equal("_class", VarNameNormalizer.FromUserInputForm(" Class"));
@@ -142,7 +142,9 @@ namespace VentityRuntime.Tests
             var second = new Tank(model, "A");
             var uidA = (uint)model.MyStringManager.GetStringIndex("A");
             Assert.True(tanks.AddNew(uidA, first));
+            model.RTModel_MainArraysAreSafe = true;
             Assert.True(tanks.AddNew(uidA, second));
+            Assert.False(model.RTModel_MainArraysAreSafe);
             Assert.Equal("A", first.Name);
             Assert.Equal("A_0002", second.Name);
 

@@ -78,6 +78,7 @@ namespace VentityRuntime.Tests
         [InlineData(1, "2020-01-08 2020-01-15 2020-01-22 2020-02-01 2020-02-08")]
         [InlineData(15, "2020-01-22 2020-01-29 2020-02-05 2020-02-15 2020-02-22")]
         [InlineData(28, "2020-02-04 2020-02-11 2020-02-18 2020-02-28 2020-03-06")]
+        [InlineData(31, "2020-02-07 2020-02-14 2020-02-21 2020-02-29 2020-03-07")]
         public void FractionalMonthSnapsForwardToTheStartingDay(int startDay, string expected)
         {
             var start = new DateTime(2020, 1, startDay);
@@ -119,6 +120,20 @@ namespace VentityRuntime.Tests
                 var raw = new RawData(new[] { TestSupport.Start.AddDays(1), TestSupport.Start.AddDays(3) }, new[] { 1.0, 3.0 }, new[] { 10.0, 30.0 });
                 Assert.Equal(expected, raw.GetInterpolatedValues(type, TestSupport.Axis(5, calendar)));
             }
+        }
+
+        [Fact]
+        public void StraightLineFollowsTheAxisOfEachCall()
+        {
+            var raw = new RawData(new[] { TestSupport.Start.AddDays(1), TestSupport.Start.AddDays(3) }, new[] { 2.0, 4.0 }, new[] { 10.0, 30.0 });
+
+            Assert.Equal(new[] { 10.0, 10, 10, 20, 30, 30 }, raw.GetInterpolatedValues(DataInterpolationType.Straight, TestSupport.Axis(5, false)));
+            Assert.Equal(new[] { 10.0, 10, 20, 30, 30, 30 }, raw.GetInterpolatedValues(DataInterpolationType.Straight, TestSupport.Axis(5, true)));
+            Assert.Equal(new[] { 2.0, 4.0 }, raw.RawRelativeTimeArray);
+
+            raw.RawCalendarTimeArray = new[] { TestSupport.Start, TestSupport.Start.AddDays(2), TestSupport.Start.AddDays(4) };
+            raw.RawValues = new[] { 0.0, 20, 40 };
+            Assert.Equal(new[] { 0.0, 10, 20, 30, 40, 40 }, raw.GetInterpolatedValues(DataInterpolationType.Straight, TestSupport.Axis(5, true)));
         }
 
         [Fact]

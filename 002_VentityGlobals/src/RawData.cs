@@ -55,9 +55,10 @@ namespace VentityGlobals
             }
             else if (AlignedCalendarTimeArray != null)
             {
-                // The buffer is reused between calls. It is sized only on the first call, so it
-                // must keep the raw array's length.
-                if (_rawTimeArray == null)
+                // The buffer is reused between calls while it has the raw array's length. It is
+                // made anew when the series has changed length, or when it is the relative axis
+                // that an earlier relative-time call left in it.
+                if (_rawTimeArray == null || _rawTimeArray == RawRelativeTimeArray || _rawTimeArray.Length != RawCalendarTimeArray.Length)
                     _rawTimeArray = new double[RawCalendarTimeArray.Length];
 
                 var alignedTimeArray = new List<double>();
@@ -103,7 +104,9 @@ namespace VentityGlobals
             {
                 if (!double.IsNaN(RawValues[i]))
                 {
-                    if (!firstValuePresent)
+                    // The first and last values are the earliest and latest in time, which need
+                    // not be the first and last in the array.
+                    if (!firstValuePresent || _rawTimeArray[i] < _rawTimeArray[firstRawValueIndex])
                     {
                         firstValuePresent = true;
                         firstRawValue = RawValues[i];
@@ -112,8 +115,11 @@ namespace VentityGlobals
 
                     rawData.Add(RawValues[i]);
                     rawTimes.Add(_rawTimeArray[i]);
-                    lastRawValue = RawValues[i];
-                    lastRawValueIndex = i;
+                    if (double.IsNaN(lastRawValue) || _rawTimeArray[i] >= _rawTimeArray[lastRawValueIndex])
+                    {
+                        lastRawValue = RawValues[i];
+                        lastRawValueIndex = i;
+                    }
                 }
             }
 
@@ -275,12 +281,13 @@ namespace VentityGlobals
 
                 double relativeTime = startTime;
 
-                // The slice time is rebuilt by repeated addition of step, so it can drift from
-                // TimeStamps by rounding.
+                // The slice time is rebuilt by repeated addition of step, so it gathers rounding
+                // error (three steps of 0.3 give 0.8999999999999999); a raw time within a
+                // millionth of a step above it still belongs to the slice.
                 for (int j = 0; j <= numberOfSlices; j++)
                 {
 
-                    if (relativeTimes[i] <= relativeTime)
+                    if (relativeTimes[i] <= relativeTime + step * 1e-6)
                     {
                         alignedValues[j] = rawValues[i++];
                         aligned.Add(j);
@@ -353,6 +360,8 @@ namespace VentityGlobals
                     }
                 }
                 AlignedCalendarTimeArray = modelCalendarTimeArray;
+                // A relative axis left by an earlier relative-time call would be picked first.
+                AlignedRelativeTimeArray = null;
                 AlignedValues = alignedValues;
                 RawDataTimes = aligned.ToArray();
             }

@@ -64,13 +64,13 @@ namespace VentityGlobals
                     var tick = currentsimDateTime + TimeSpanInterval;
                     CycleCounter++;
                     // Every CycleLength-th tick snaps forward to StartingDay of the first month whose
-                    // StartingDay is after the current time. Throws ArgumentOutOfRangeException when
-                    // StartingDay is past the end of that month, such as 31 in April.
+                    // StartingDay is after the current time. A StartingDay past the end of that
+                    // month, such as 31 in April, becomes the month's last day, as in AddMonths.
                     if (CycleCounter == CycleLength)
                     {
                         CycleCounter = 0;
                         var month = currentsimDateTime.Day >= StartingDay ? currentsimDateTime.AddMonths(1) : currentsimDateTime;
-                        tick = new DateTime(month.Year, month.Month, StartingDay);
+                        tick = new DateTime(month.Year, month.Month, Math.Min(StartingDay, DateTime.DaysInMonth(month.Year, month.Month)));
                     }
 
                     return tick;

@@ -39,7 +39,7 @@ namespace VentityGlobals.Normalize
                         if (pendingAppend && pendingSpaceOrUnderscore) normalized.Append(replacementChar);
                         pendingAppend = true;
                         pendingSpaceOrUnderscore = false;
-                        normalized.Append("ampersand");
+                        normalized.Append("at");
                         break;
 
                     case '#':
