@@ -141,6 +141,9 @@ namespace VentityRuntime.Tests
             Assert.Equal(double.NaN, F.Random_Binomial(1.5, 10));
             Assert.Equal(double.NaN, F.Random_Binomial(0.5, 0));
             Assert.InRange(F.Random_Normal(0, 1, 50, 51), 50, 51);
+            var boundedPoisson = System.Threading.Tasks.Task.Run(() => F.Random_Poisson(double.NaN, 0, 10));
+            Assert.True(boundedPoisson.Wait(TimeSpan.FromSeconds(10)), "RandomPoisson with bounds does not return for a NaN mean");
+            Assert.Equal(double.NaN, boundedPoisson.Result);
         }
 
         [Fact]

@@ -770,6 +770,10 @@ namespace VentityRuntimeFunctions
                         double Y, parenthesis;
                         Y = Math.Tan(Pi() * RandomServer.Instance.DefaultChannel.NextDouble() );
                         answerr = temp * Y + x;
+                        // A NaN candidate, for example from a NaN mean, would otherwise loop forever,
+                        // since the comparison with 0 is false and the acceptance test never runs.
+                        if (Double.IsNaN(answerr))
+                            return Double.NaN;
                         if (answerr >= 0.0)
                         {
 
@@ -1365,8 +1369,9 @@ namespace VentityRuntimeFunctions
             double absVal = Math.Abs((value - mean) * 100.0 / standardDeviation);
             int JLow = (int)absVal;
             // Beyond 5 standard deviations the result is treated as 0 or 1; the cut at 500 keeps
-            // JLow + 2 within the table, which has 504 entries (indices 0 to 503).
-            if (JLow > 500)
+            // JLow + 2 within the table, which has 504 entries (indices 0 to 503). absVal is
+            // tested, since a distance too large for an int casts to a negative JLow.
+            if (absVal >= 501)
             {
                 if (value < mean)
                     return 0.0;
