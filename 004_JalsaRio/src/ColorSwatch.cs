@@ -88,6 +88,8 @@ namespace JalsaRio
 				pe.Graphics.DrawLine(outlinePen, outline.Right, outline.Top, outline.Left, outline.Bottom);
 				pe.Graphics.DrawLine(outlinePen, outline.Left, outline.Top, outline.Right, outline.Bottom);
 			}
+			outlinePen.Dispose();
+			colorBrush.Dispose();
 		}
 		
 		private void ColorSwatch_MouseClick(object sender, MouseEventArgs e)
@@ -121,6 +123,7 @@ namespace JalsaRio
 						OnColorChanged();
 					}
 				}
+				colorSelect.Dispose();
 			}
 		}
 		

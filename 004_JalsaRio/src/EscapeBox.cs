@@ -60,6 +60,7 @@ namespace JalsaRio
 
 			DialogResult dialogResult = form.ShowDialog();
 			value = txtBox.Text;
+			form.Dispose();
 			return dialogResult;
 		}
 		
