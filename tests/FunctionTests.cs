@@ -141,9 +141,11 @@ namespace VentityRuntime.Tests
             Assert.Equal(double.NaN, F.Random_Binomial(1.5, 10));
             Assert.Equal(double.NaN, F.Random_Binomial(0.5, 0));
             Assert.InRange(F.Random_Normal(0, 1, 50, 51), 50, 51);
-            var boundedPoisson = System.Threading.Tasks.Task.Run(() => F.Random_Poisson(double.NaN, 0, 10));
-            Assert.True(boundedPoisson.Wait(TimeSpan.FromSeconds(10)), "RandomPoisson with bounds does not return for a NaN mean");
-            Assert.Equal(double.NaN, boundedPoisson.Result);
+            double boundedPoisson = 0;
+            var draw = new System.Threading.Thread(() => boundedPoisson = F.Random_Poisson(double.NaN, 0, 10)) { IsBackground = true };
+            draw.Start();
+            Assert.True(draw.Join(TimeSpan.FromSeconds(10)), "RandomPoisson with bounds does not return for a NaN mean");
+            Assert.Equal(double.NaN, boundedPoisson);
         }
 
         [Fact]
