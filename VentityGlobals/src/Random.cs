@@ -133,7 +133,7 @@ namespace VentityGlobals
     {
         public static double sample(double mean, double sttdev)
         {
-            return Convert.ToDouble(MathNet.Numerics.Distributions.Normal.Sample(DistroRandomSource.Instance.StandardSource, mean, sttdev));
+            return MathNet.Numerics.Distributions.Normal.Sample(DistroRandomSource.Instance.StandardSource, mean, sttdev);
         }
     }
 
@@ -145,7 +145,7 @@ namespace VentityGlobals
             // A NaN probability passes through as NaN instead of being sent to the sampler.
             if (double.IsNaN(p)) return double.NaN;
 
-            return Convert.ToDouble(MathNet.Numerics.Distributions.Bernoulli.Sample(DistroRandomSource.Instance.StandardSource, p));
+            return MathNet.Numerics.Distributions.Bernoulli.Sample(DistroRandomSource.Instance.StandardSource, p);
         }
     }
 
@@ -154,7 +154,7 @@ namespace VentityGlobals
     {
         public static double sample(double p, int n)
         {
-            return Convert.ToDouble(MathNet.Numerics.Distributions.Binomial.Sample(DistroRandomSource.Instance.StandardSource, p, n));
+            return MathNet.Numerics.Distributions.Binomial.Sample(DistroRandomSource.Instance.StandardSource, p, n);
         }
     }
 
@@ -163,7 +163,7 @@ namespace VentityGlobals
     {
         public static double sample(double p, double n)
         {
-            return Convert.ToDouble(MathNet.Numerics.Distributions.NegativeBinomial.Sample(DistroRandomSource.Instance.StandardSource, n, p));
+            return MathNet.Numerics.Distributions.NegativeBinomial.Sample(DistroRandomSource.Instance.StandardSource, n, p);
         }
     }
 
@@ -172,7 +172,7 @@ namespace VentityGlobals
     {
         public static double sample(double x)
         {
-            return Convert.ToDouble(MathNet.Numerics.Distributions.Poisson.Sample(DistroRandomSource.Instance.StandardSource, x));
+            return MathNet.Numerics.Distributions.Poisson.Sample(DistroRandomSource.Instance.StandardSource, x);
         }
     }
 

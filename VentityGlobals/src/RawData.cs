@@ -147,8 +147,7 @@ namespace VentityGlobals
                     }
                     else
                     {
-                        var interpolatedValue = spline.Interpolate(timePoints[index]);
-                        AlignedValues[index] = interpolatedValue;
+                        AlignedValues[index] = spline.Interpolate(timePoints[index]);
                     }
                 }
             }
@@ -245,7 +244,6 @@ namespace VentityGlobals
                 //the pointer doesn't fall off the edge of the array.
                 int numberOfRawValues = RawRelativeTimeArray.Length;
                 var startTime = timeControl.RelativeStartTime;
-                var endTime = timeControl.RelativeEndTime;
                 double step = timeControl.RelativeTimeStep;
 
                 // The extra slot holds a MaxValue time sentinel. It stops the skip loop and the

@@ -230,7 +230,7 @@ namespace VentityRuntimeFunctions
 
             // After the end time the output holds at slope times the length of the ramp; for
             // example slope 2, start 1, end 4 gives 6 from time 4 onward.
-            if (current_stime > end_time) return slope * ((double)(end_time - start_time));
+            if (current_stime > end_time) return slope * (end_time - start_time);
             else if (current_stime > start_time) return slope * (current_time - start_time);
             else return 0;
         }
@@ -339,8 +339,7 @@ namespace VentityRuntimeFunctions
         [VentityFuncSpec("Pi", "Returns the value of Pi to double precision.", "Pi()", ObjectIdentifierType.ciConstant)]
         public static double Pi()
         {
-            //   from math.h
-            return 3.141592653589793;
+            return Math.PI;
         }
 
         /// <summary>
@@ -534,8 +533,7 @@ namespace VentityRuntimeFunctions
         [VentityFuncSpec("GetCategory", "Returns a category based on where the value fits within a range in the definition table:", "GetCategory(entitytype, value, category)", ObjectIdentifierType.ciLookup)]
         public static string GetCategory(VE_Primitives.Entity.VE_EntityTypeBase entitytypename, double value)
         {
-            string nullstring = string.Empty;
-            return nullstring;
+            return string.Empty;
             
         }
 
@@ -679,8 +677,7 @@ namespace VentityRuntimeFunctions
         [VentityFuncSpec("RandomUniform", "RandomUniform(from,to) : Returns a random double from \"from\" to \"to\".", "RandomUniform(from,to)", ObjectIdentifierType.ciRandom)]
         public static double Random_Uniform(double from, double to)
         {
-            double result = 0.0;                       
-            result = RandomServer.Instance.DefaultChannel.NextDouble();
+            double result = RandomServer.Instance.DefaultChannel.NextDouble();
             // A from value greater than to still works and gives a value between them; the upper
             // end is never reached.
             return (from + result * (to - from));
@@ -721,9 +718,8 @@ namespace VentityRuntimeFunctions
                 else
                     answer = Double.NaN;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string msg = e.Message;
                 return Double.NaN;
             }
             return answer;
@@ -964,7 +960,7 @@ namespace VentityRuntimeFunctions
 
                 // use the index in table as the first estimate of where this samples belongs
 
-                int i = (int)((double)count * rand);
+                int i = (int)(count * rand);
 
                 // backtrack to the first index whose value is NOT greater than r
                 // this index is a candidate selection for samplepoint[i], samplepoint[i+1],...

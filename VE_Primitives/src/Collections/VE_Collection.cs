@@ -88,7 +88,7 @@ namespace VE_Primitives.Collections
 
         public override double GetCount()
         {
-            return (double) _MyCount;
+            return _MyCount;
         }
 
 

@@ -188,8 +188,6 @@ namespace VE_Primitives.Collections
         public T GetEntity(uint EUID)
         {
             T tentity;
-
-            tentity = default(T);
             AllContainedEntitiesDictionaryU.TryGetValue(EUID, out tentity);
 
             return tentity;
@@ -199,8 +197,7 @@ namespace VE_Primitives.Collections
         {
             get
             {
-                var n = AllContainedEntitiesDictionaryU.Values.ToArray();
-                 return n;
+                return AllContainedEntitiesDictionaryU.Values.ToArray();
             }
         }
 
@@ -216,9 +213,7 @@ namespace VE_Primitives.Collections
         {
             get
             {
-                var n = AllContainedEntitiesDictionaryU.Values.ToArray();
-                VE_EntityTypeBase[] others = n;
-                return others;
+                return AllContainedEntitiesDictionaryU.Values.ToArray();
             }
         }
 

@@ -708,16 +708,14 @@ namespace VE_Primitives.Model
 
         public T EntityWithName<T>(string name) where T : VE_EntityTypeBase
         {
-            Type T1 = typeof(T);
             uint uid = (uint)MyStringManager.GetStringIndex(name);
-            var entity = MyMainCollectionManager.GetEntity(T1, uid);
+            var entity = MyMainCollectionManager.GetEntity(typeof(T), uid);
             return entity as T;
         }
 
         public T EntityWithKey<T>(uint key) where T : VE_EntityTypeBase
         {
-            Type T1 = typeof (T);
-            var entity = MyMainCollectionManager.GetEntity(T1, key);
+            var entity = MyMainCollectionManager.GetEntity(typeof(T), key);
             return entity as T;
         }
 
@@ -1146,12 +1144,9 @@ namespace VE_Primitives.Model
 
             int i = 0;
 
-            int l = dataTimes.Length;
-
-            int m = resultValues.Length;
             // The end is clamped to the length of the results so the index into resultValues stays
             // in range. dataValues must be at least that long as well.
-            if (m < entityEndTime) entityEndTime = m;
+            if (resultValues.Length < entityEndTime) entityEndTime = resultValues.Length;
             // dataTimes must hold at least one element, because the first element is read before
             // any length check.
             var dataTime = dataTimes[i];
@@ -1159,7 +1154,7 @@ namespace VE_Primitives.Model
             {
                 // If every data time lies before the entity starts, there is nothing to compare
                 // and the sum is 0.
-                if (i + 1 >= l)
+                if (i + 1 >= dataTimes.Length)
                     return 0;
                 dataTime = dataTimes[++i];
             }

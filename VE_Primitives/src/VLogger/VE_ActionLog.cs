@@ -17,7 +17,6 @@ public class VE_ActionLog
 	{
 		TransactionNumber = 0;
 		ActionDataTable = new ActionInvocationDataTable();
-		ActionDataTable = new ActionInvocationDataTable();
 		// The constructor writes a "Start" row with transaction 0 and time slice 0, so the first
 		// real invocation is numbered 1.
 		ActionDataTable.
