@@ -255,9 +255,9 @@ namespace VentityGlobals
 
             int lastDelimIndex = _targetPath.LastIndexOf(PathDelimiter);
             // Keeps everything up to and including the last '.', so only the final name changes.
-            var sb = lastDelimIndex > -1 ? _targetPath.Substring(0, lastDelimIndex + 1) + newName : newName;
+            var newPath = lastDelimIndex > -1 ? _targetPath.Substring(0, lastDelimIndex + 1) + newName : newName;
 
-            return new CapsuleTag(TargetType, sb);
+            return new CapsuleTag(TargetType, newPath);
         }
 
 

@@ -131,9 +131,9 @@ namespace VentityGlobals
 
     public class RandomNormal
     {
-        public static double sample(double mean, double sttdev)
+        public static double sample(double mean, double stddev)
         {
-            return MathNet.Numerics.Distributions.Normal.Sample(DistroRandomSource.Instance.StandardSource, mean, sttdev);
+            return MathNet.Numerics.Distributions.Normal.Sample(DistroRandomSource.Instance.StandardSource, mean, stddev);
         }
     }
 

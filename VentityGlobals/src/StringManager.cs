@@ -55,11 +55,11 @@ namespace VentityGlobals
             {
                 if (nextIndexValue >= arraySize)
                 {
-                    string[] tmpString = UserVisibleText;
+                    string[] previousText = UserVisibleText;
                     // Doubling the array keeps growth amortised. For example, 1000 becomes 2000 at
                     // the thousandth new name.
                     UserVisibleText = new string[arraySize * 2];
-                    tmpString.CopyTo(UserVisibleText, 0);
+                    previousText.CopyTo(UserVisibleText, 0);
                     arraySize = arraySize * 2;
                 }
             }

@@ -735,7 +735,7 @@ namespace VentityRuntimeFunctions
         [VentityFuncSpec("RandomPoisson", "RandomPoisson(x, min, max) : RandomPoisson distribution.", "RandomPoisson(x, min, max)", ObjectIdentifierType.ciRandom)]
         public static double Random_Poisson(double x, double min, double max)
         {
-            double answer, temp, answerr, NormalTmp;
+            double answer, temp, candidate, NormalTmp;
             for (int i = 0; i < 2000; i++)
             {
                 // For small means, uniform draws are multiplied until the product falls to exp(-x)
@@ -743,12 +743,12 @@ namespace VentityRuntimeFunctions
                 if (x < 12.0)
                 {
                     answer = Math.Exp(-x);
-                    answerr = -1;
+                    candidate = -1;
                     NormalTmp = 1;
 
                     do
                     {
-                        ++answerr;
+                        ++candidate;
                         NormalTmp *= RandomServer.Instance.DefaultChannel.NextDouble();
                     }
                     while (NormalTmp > answer);
@@ -765,19 +765,19 @@ namespace VentityRuntimeFunctions
                     {
                         double Y, parenthesis;
                         Y = Math.Tan(Pi() * RandomServer.Instance.DefaultChannel.NextDouble() );
-                        answerr = temp * Y + x;
+                        candidate = temp * Y + x;
                         // A NaN candidate, for example from a NaN mean, would otherwise loop forever,
                         // since the comparison with 0 is false and the acceptance test never runs.
-                        if (Double.IsNaN(answerr))
+                        if (Double.IsNaN(candidate))
                             return Double.NaN;
-                        if (answerr >= 0.0)
+                        if (candidate >= 0.0)
                         {
 
-                            answerr = Math.Floor(answerr);
+                            candidate = Math.Floor(candidate);
                             parenthesis = 1.0 + Y * Y;
                             // The acceptance ratio is scaled by 0.9 so the comparison curve stays
                             // above the Poisson probabilities.
-                            NormalTmp = 0.9 * parenthesis * Math.Exp(answerr * logx - RandomServer.Instance.gammln(answerr + 1.0) - answer);
+                            NormalTmp = 0.9 * parenthesis * Math.Exp(candidate * logx - RandomServer.Instance.gammln(candidate + 1.0) - answer);
 
                             if (!(RandomServer.Instance.DefaultChannel.NextDouble() > NormalTmp))
                                 break;
@@ -789,8 +789,8 @@ namespace VentityRuntimeFunctions
 
                 // Draws outside [min, max] are retried up to 2000 times before falling back to a
                 // uniform value in the range.
-                if (answerr >= min && answerr <= max)
-                    return answerr;
+                if (candidate >= min && candidate <= max)
+                    return candidate;
             }
 
             return Random_Uniform(min, max);
@@ -804,17 +804,17 @@ namespace VentityRuntimeFunctions
         [VentityFuncSpec("RandomPoisson_", "RandomPoisson(x) : RandomPoisson distribution.", "RandomPoisson(x)", ObjectIdentifierType.ciRandom)]
         public static double Random_Poisson(double x)
         {
-            double answer, temp, answerr, NormalTmp;
+            double answer, temp, candidate, NormalTmp;
 
             if (x < 12.0)
             {
                 answer = Math.Exp(-x);
-                answerr = -1;
+                candidate = -1;
                 NormalTmp = 1;
 
                 do
                 {
-                    ++answerr;
+                    ++candidate;
                     NormalTmp *= RandomServer.Instance.DefaultChannel.NextDouble();
                 }
                 while (NormalTmp > answer);
@@ -829,25 +829,25 @@ namespace VentityRuntimeFunctions
                 {
                     double Y, parenthesis;
                     Y = Math.Tan(Pi() * RandomServer.Instance.DefaultChannel.NextDouble());
-                    answerr = temp * Y + x;
-                    if (answerr < 0.0)
+                    candidate = temp * Y + x;
+                    if (candidate < 0.0)
                         continue;
                     // A NaN candidate, for example from a NaN mean, would otherwise loop forever,
                     // since the comparison with 0 is false and the acceptance test never settles.
-                    if (Double.IsNaN(answerr))
+                    if (Double.IsNaN(candidate))
                         return Double.NaN;
                     {
 
-                        answerr = Math.Floor(answerr);
+                        candidate = Math.Floor(candidate);
                         parenthesis = 1.0 + Y * Y;
-                        NormalTmp = 0.9 * parenthesis * Math.Exp(answerr * logx - RandomServer.Instance.gammln(answerr + 1.0) - answer);
+                        NormalTmp = 0.9 * parenthesis * Math.Exp(candidate * logx - RandomServer.Instance.gammln(candidate + 1.0) - answer);
                     }
 
                     if (!(RandomServer.Instance.DefaultChannel.NextDouble() > NormalTmp))
                         break;
                 }
             }
-            return answerr;
+            return candidate;
         }
 
 

@@ -279,9 +279,9 @@ namespace VE_Primitives.Attributes
         /// MyRuntimeModel is still null while the constructor runs, so MyStringManager is always
         /// null here; Owner and MyValueLog also stay unset.
         /// </summary>
-        public VE_EntityAttribute(int attributreindex, string attributename) : base(null)
+        public VE_EntityAttribute(int attributeIndex, string attributename) : base(null)
         {
-            AttributeIndex = attributreindex;
+            AttributeIndex = attributeIndex;
             Name = attributename;
             MyStringManager = MyRuntimeModel != null ? MyRuntimeModel.MyStringManager : null;
         }

@@ -79,8 +79,8 @@ namespace VE_Primitives.Collections
                     // MULTIKEY_START are renamed instead.
                     if (EUID >= UIDManager.MULTIKEY_START)
                     {
-                        var l = MyRuntimeModel.MyUIDManager.UIDName(EUID);
-                        string error = "Duplicate Entity Create for type " + item.GetEntityTypeName() + " Key = " + l;
+                        var keyName = MyRuntimeModel.MyUIDManager.UIDName(EUID);
+                        string error = "Duplicate Entity Create for type " + item.GetEntityTypeName() + " Key = " + keyName;
                         MyRuntimeModel.AddWarning(error, this);
                         return false;
                     }
@@ -181,16 +181,16 @@ namespace VE_Primitives.Collections
         {
             // Looks up the string index, so an unknown key may still give a UID, which then maps
             // to null.
-            uint u = (uint)MyRuntimeModel.MyStringManager.GetStringIndex(key);
-            return DictionaryUtils.GetValueOrNull(AllContainedEntitiesDictionaryU, u);
+            uint uid = (uint)MyRuntimeModel.MyStringManager.GetStringIndex(key);
+            return DictionaryUtils.GetValueOrNull(AllContainedEntitiesDictionaryU, uid);
         }
 
         public T GetEntity(uint EUID)
         {
-            T tentity;
-            AllContainedEntitiesDictionaryU.TryGetValue(EUID, out tentity);
+            T entity;
+            AllContainedEntitiesDictionaryU.TryGetValue(EUID, out entity);
 
-            return tentity;
+            return entity;
         }
 
         public T[] AllEntitiesOfType

@@ -60,10 +60,10 @@ namespace VE_Primitives.Entity
         {
             if (!_emptyAggregateWarningGiven)
             {
-                int tmperrors = MyRuntimeModel.ErrorCountByTypeAndVariable("Empty", GetEntityTypeName(), aggregatename);
+                int warningCount = MyRuntimeModel.ErrorCountByTypeAndVariable("Empty", GetEntityTypeName(), aggregatename);
                 // Counts prior warnings for this type and aggregate across the model; the eleventh
                 // (count 10) is tagged as the last and none are added after it.
-                if (tmperrors < 11)
+                if (warningCount < 11)
                 {
                     string valuesetting = "undefined";
                     if (settozero)
@@ -71,7 +71,7 @@ namespace VE_Primitives.Entity
                         valuesetting = "0";
                     }
                     string warningtext = string.Format("Empty collection {1}. Aggregate [{0}] set to {2}.", aggregatename, FullyQualifiedName, valuesetting);
-                    if (tmperrors == 10)
+                    if (warningCount == 10)
                     {
                         warningtext = warningtext + "  ** SUPPRESSING any more messages for this type/variable";
                     }
@@ -88,11 +88,11 @@ namespace VE_Primitives.Entity
         {
             if (!_nullAggregateWarningGiven)
             {
-                int tmperrors = MyRuntimeModel.ErrorCountByTypeAndVariable("AggregateNAN", GetEntityTypeName(), aggregatename);
-                if (tmperrors < 11)
+                int warningCount = MyRuntimeModel.ErrorCountByTypeAndVariable("AggregateNAN", GetEntityTypeName(), aggregatename);
+                if (warningCount < 11)
                 {
                     string warningtext = string.Format("Undefined value for aggregate [{0}] in  collection: {1} because of input.", aggregatename, FullyQualifiedName);
-                    if (tmperrors == 10)
+                    if (warningCount == 10)
                     {
                         warningtext = warningtext + "  ** SUPPRESSING any more messages for this type/variable";
                     }
@@ -189,10 +189,10 @@ namespace VE_Primitives.Entity
                         int timestartindex = ActiveStartIndex;
                         // Number of active slices, inclusive: start 3 and end 7 copies 5 values
                         // into positions 3 through 7 of a NumberOfTimeSlices + 1 long array.
-                        int j = (ActiveEndIndex - timestartindex + 1);
+                        int activeLength = (ActiveEndIndex - timestartindex + 1);
                         double[] values = new double[MyRuntimeModel.RTModel_NumberOfTimeSlices + 1];
                         int offset = ResultOffsets[savedVariableIndex];
-                        Array.Copy(ResultsValues, offset, values, timestartindex, j);
+                        Array.Copy(ResultsValues, offset, values, timestartindex, activeLength);
                         return values;
                 }
             }
@@ -321,8 +321,8 @@ namespace VE_Primitives.Entity
                     case ValueHistoryType.Range:
                         int timestartindex = ActiveStartIndex;
                         // The last active slice is at offset + active length - 1.
-                        int j = (ActiveEndIndex - timestartindex + 1);
-                        return ResultsValues[ResultOffsets[savedVariableIndex] + j - 1];
+                        int activeLength = (ActiveEndIndex - timestartindex + 1);
+                        return ResultsValues[ResultOffsets[savedVariableIndex] + activeLength - 1];
                 }
             }
             return double.NaN;
@@ -631,14 +631,14 @@ namespace VE_Primitives.Entity
             }
             else if (NumberOfKeyAttributes() == 1)
             {
-                VE_EntityAttribute dCV = GetSingleKeyAttribute();
-                if (dCV != null)
+                VE_EntityAttribute keyAttribute = GetSingleKeyAttribute();
+                if (keyAttribute != null)
                 {
                     if (IsCollection)
                     {
                         // by definition, this is a collection of objects
                         InitializeAttributes();
-                        MyRuntimeModel.MyMainCollectionManager.AddToMainCollection(MainCollectionIndex(), (uint)dCV.ValueIndex, this);
+                        MyRuntimeModel.MyMainCollectionManager.AddToMainCollection(MainCollectionIndex(), (uint)keyAttribute.ValueIndex, this);
                     }
                     else
                     {
@@ -647,9 +647,9 @@ namespace VE_Primitives.Entity
                         string seedString = m_uniqueNameOnCreation;
                         // The name given at construction takes precedence; the key attribute's
                         // initial value is used only when that name is empty.
-                        if (string.IsNullOrEmpty(seedString) && dCV.InitialValue != null)
+                        if (string.IsNullOrEmpty(seedString) && keyAttribute.InitialValue != null)
                         {
-                            seedString = dCV.InitialValue();
+                            seedString = keyAttribute.InitialValue();
                         }
 
                         // With no seed string, 0 is passed as the key.
@@ -662,7 +662,7 @@ namespace VE_Primitives.Entity
                         MyRuntimeModel.MyMainCollectionManager.AddToMainCollection(MainCollectionIndex(), (uint)seed, this);
                         // Written after the add, since the add is what gives EntityUID its value
                         // for this entity.
-                        dCV.SetCurrentValue((int)EntityUID);
+                        keyAttribute.SetCurrentValue((int)EntityUID);
                         AddToSubCollections();
                     }
                 }

@@ -150,12 +150,12 @@ namespace VE_Primitives.Model
                 foreach (object[] objectarray in mapRelativeTimeAttributes[MyRuntimeModel.RTModel_CurrentTimeStamp])
                 {
                     VE_EntityTypeBase entity = (VE_EntityTypeBase)objectarray[0];
-                    int m_attributeIndex = (int)objectarray[1];
-                    int m_valueHashCode = (int)objectarray[2];
+                    int attributeIndex = (int)objectarray[1];
+                    int valueIndex = (int)objectarray[2];
                     
                     // The stored value is a string index. Slices without data hold the index of
                     // the empty string, so every slice in the run writes a value.
-                    entity.SetAttribute(m_attributeIndex, m_valueHashCode);
+                    entity.SetAttribute(attributeIndex, valueIndex);
                 }
             }
             // Always returns 0. Callers get no information from the result.
@@ -177,10 +177,10 @@ namespace VE_Primitives.Model
                 foreach (object[] objectarray in mapCalendarTimeAttributes[MyRuntimeModel.TimeSliceDates[MyRuntimeModel.RTModel_CurrentTimeSlice]])
                 {
                     VE_EntityTypeBase entity = (VE_EntityTypeBase)objectarray[0];
-                    int m_attributeIndex = (int)objectarray[1];
-                    int m_valueHashCode = (int)objectarray[2];
+                    int attributeIndex = (int)objectarray[1];
+                    int valueIndex = (int)objectarray[2];
 
-                    entity.SetAttribute(m_attributeIndex, m_valueHashCode);
+                    entity.SetAttribute(attributeIndex, valueIndex);
                 }
             }
             return DateTime.MinValue; 

@@ -53,10 +53,10 @@ namespace VE_Primitives.Model
         {
             // Keyed by the runtime type, so a second instance of the same type is silently ignored
             // and the first one stays.
-            var x = singletonentity.GetType();
-            if (!SingletonDictionary.ContainsKey(x))
+            var singletonType = singletonentity.GetType();
+            if (!SingletonDictionary.ContainsKey(singletonType))
             {
-                SingletonDictionary.Add(x, singletonentity);
+                SingletonDictionary.Add(singletonType, singletonentity);
                 AllTypeDictionaryCurrent = false;
                 AllSingletonsArrayCurrent = false;
             }

@@ -1082,17 +1082,17 @@ namespace VE_Primitives.Model
         {
             for (int i = 0; i < _mInitializeAttributesList.Count; i++)
             {
-                var temp = _mInitializeAttributesList[i];
-                temp.RemoveFromSubCollections();
-                temp.AttributeInitializationException = false;
-                temp.InitializeAttributes();
-                if (temp.AttributeInitializationException)
+                var entity = _mInitializeAttributesList[i];
+                entity.RemoveFromSubCollections();
+                entity.AttributeInitializationException = false;
+                entity.InitializeAttributes();
+                if (entity.AttributeInitializationException)
                 {
                     AddToReInitializeAttributes(_mInitializeAttributesList[i]);
                 }
                 else
                 {
-                    temp.AddToSubCollections();
+                    entity.AddToSubCollections();
                 }
             }
             _mInitializeAttributesList = _mReInitializeAttributesList;
@@ -1166,12 +1166,12 @@ namespace VE_Primitives.Model
             for (; dataTime < entityEndTime; dataTime++)
             {
             
-                var temp = (resultValues[dataTime] - dataValues[dataTime]);
+                var difference = (resultValues[dataTime] - dataValues[dataTime]);
                 // NaN is the only double not equal to itself, so slices where either the result or
                 // the data is NaN add nothing to the sum.
-                if (temp == temp)
+                if (difference == difference)
                 {
-                    result += temp * temp;
+                    result += difference * difference;
                 }
             }
             return result;

@@ -47,9 +47,9 @@ public class ProcessedDataVariableMaster : IProcessedDataVariableMaster
 
 	public void Add(string fullyQualifiedName, TimeControl timeControl, ProcessedDataVariable processedDataVariable)
 	{
-		ProcessedDataVariable testHere;
+		ProcessedDataVariable existing;
 		
-		bool alreadyExists = ProcessedDataVariables.TryGetValue(fullyQualifiedName, out testHere);
+		bool alreadyExists = ProcessedDataVariables.TryGetValue(fullyQualifiedName, out existing);
 		// The first entry for a name wins, and later adds with a different TimeControl are
 		// silently dropped.
 		if (alreadyExists)

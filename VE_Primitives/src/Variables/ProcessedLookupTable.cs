@@ -93,16 +93,16 @@ public class ProcessedLookupTable : IProcessedLookupTable
 			XValues[index] = xValues[0];
 		double y =
 			YValues[index] = yValues[0];
-		double findDeltaYClosure =
+		double deltaY =
 			yValues[1] - y;
-		double findDeltaXClosure =
+		double deltaX =
 			xValues[1] - x;
 
 		// The first segment is set up outside the loop so the loop below can start at the second
 		// input point.
-		Slope[index] = findDeltaYClosure / findDeltaXClosure;
+		Slope[index] = deltaY / deltaX;
 		// Trapezoid area: points (0,2) and (4,6) give (2+6)*4/2 = 16.
-		Area = SegmentArea[index] = ((y + yValues[1]) * findDeltaXClosure) * 0.5;
+		Area = SegmentArea[index] = ((y + yValues[1]) * deltaX) * 0.5;
 		Intersect[index] = y - x * Slope[index];
 
 		for (int i = 1; i < pairs - 1; i++)
@@ -294,10 +294,10 @@ public class ProcessedLookupTable : IProcessedLookupTable
 				{
 					if (YValues[i] > (y - Delta))
 					{
-						double zFactor = (XValues[i] - XValues[i - 1]);
+						double xSpan = (XValues[i] - XValues[i - 1]);
 						double yFactor = (y - YValues[i - 1]) / (YValues[i] - YValues[i - 1]);
 
-						return (XValues[i - 1] + (yFactor * zFactor));
+						return (XValues[i - 1] + (yFactor * xSpan));
 					}
 				}
 
@@ -309,10 +309,10 @@ public class ProcessedLookupTable : IProcessedLookupTable
 				{
 					if (YValues[i] < (y + Delta))
 					{
-						double zFactor = (XValues[i] - XValues[i - 1]);
+						double xSpan = (XValues[i] - XValues[i - 1]);
 						double yFactor = (YValues[i - 1] - y) / (YValues[i - 1] - YValues[i]);
 
-						return (XValues[i - 1] + (yFactor * zFactor));
+						return (XValues[i - 1] + (yFactor * xSpan));
 					}
 				}
 
@@ -346,9 +346,9 @@ public class ProcessedLookupTable : IProcessedLookupTable
 		{
 			if (XValues[index] > endrange)
 			{
-				double closure = Intersect[index - 1] + (endrange * Slope[index - 1]);
-				if (closure > retVal)
-					retVal = closure;
+				double endValue = Intersect[index - 1] + (endrange * Slope[index - 1]);
+				if (endValue > retVal)
+					retVal = endValue;
 				break;
 			}
 			else if (
@@ -382,9 +382,9 @@ public class ProcessedLookupTable : IProcessedLookupTable
 		{
 			if (XValues[index] > endrange)
 			{
-				double closure = Intersect[index - 1] + (endrange * Slope[index - 1]);
-				if (closure < retVal)
-					retVal = closure;
+				double endValue = Intersect[index - 1] + (endrange * Slope[index - 1]);
+				if (endValue < retVal)
+					retVal = endValue;
 				break;
 			}
 			else if (

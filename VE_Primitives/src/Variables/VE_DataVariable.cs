@@ -325,12 +325,12 @@ public class VE_DataVariable
 	}
 
 	private static RawData GetNanRawData(
-		RuntimeModel myrRuntimeModel,
+		RuntimeModel runtimeModel,
 		DataInterpolationType interpolationType)
 	{
 		// One value per time slice including slice 0, so the count is slices + 1.
 		int num
-			= myrRuntimeModel.RTModel_NumberOfTimeSlices + 1;
+			= runtimeModel.RTModel_NumberOfTimeSlices + 1;
 
 		double[] vals = new double[num];
 		vals.Fill(double.NaN);

@@ -284,16 +284,16 @@ namespace VE_Primitives.Variables
                             {
                                 // Stays 0 when no UID func was supplied, and the warning then
                                 // names whatever UID 0 maps to.
-                                uint m_entityUID = 0;
+                                uint entityUID = 0;
                                 if (m_getUID != null)
                                 {
-                                    m_entityUID = m_getUID();
+                                    entityUID = m_getUID();
                                 }
 
                                 // If building this message throws (the UID func or the name
                                 // lookup), the catch below reports the exception message instead.
                                 // It still marks the warning as given.
-                                string warning = "Null reference " + Name +  "  in " + OwnerName + " using \"" + model.MyUIDManager.UIDName(m_entityUID) + "\". This may cause other errors and warnings.";
+                                string warning = "Null reference " + Name +  "  in " + OwnerName + " using \"" + model.MyUIDManager.UIDName(entityUID) + "\". This may cause other errors and warnings.";
                                 model.AddWarning(warning, this,m_ownerEntity.GetEntityTypeName() + "." +Name);
                                 warninggiven = true;
                             }

@@ -135,20 +135,20 @@ namespace VentityGlobals.Normalize
             // Linear, case-insensitive reverse scan of the user-input cache. Only names that went
             // through FromUserInputForm can be recovered; any other input comes back unchanged.
             // When several keys match, the first one enumerated wins.
-            var V = _UserInputFormCache.FirstOrDefault(x => x.Value.Equals(normalizedString, StringComparison.InvariantCultureIgnoreCase)).Key;
-            if (string.IsNullOrEmpty(V)) return normalizedString;
+            var matchedInput = _UserInputFormCache.FirstOrDefault(x => x.Value.Equals(normalizedString, StringComparison.InvariantCultureIgnoreCase)).Key;
+            if (string.IsNullOrEmpty(matchedInput)) return normalizedString;
             
             // A capitalized or title-cased spelling is returned only if that exact string was also
             // entered. Otherwise the matched key is returned as is.
-            var V1 = char.ToUpper(V[0]) + V.Substring(1);
-            if (_UserInputFormCache.ContainsKey(V1)) return V1;
+            var capitalized = char.ToUpper(matchedInput[0]) + matchedInput.Substring(1);
+            if (_UserInputFormCache.ContainsKey(capitalized)) return capitalized;
 
             // Title casing follows en-US rules whatever the current culture.
             TextInfo textInfo = new CultureInfo("en-US", false).TextInfo;
-            var V2 = textInfo.ToTitleCase(V);
-            if (_UserInputFormCache.ContainsKey(V2)) return V2;
+            var titleCased = textInfo.ToTitleCase(matchedInput);
+            if (_UserInputFormCache.ContainsKey(titleCased)) return titleCased;
 
-            return V;
+            return matchedInput;
 
         }
         public static string DenormalizeEntityTypeName(string entityType)
