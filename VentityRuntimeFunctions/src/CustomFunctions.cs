@@ -1194,7 +1194,6 @@ namespace VentityRuntimeFunctions
             try
             {
                 RuntimeModel rm = collection.MyRuntimeModel;
-                StringManager sm = rm.MyStringManager;
                 uint uid = rm.MyUIDManager.FindUID((int)key1, (int)key2, (int)key3, (int)key4);
                 return collection.Contains(uid);
             }

@@ -240,7 +240,7 @@ namespace VE_Primitives.Variables
                     {
                         TargetEntity = m_selector();
                     }
-                    catch(Exception er)
+                    catch(Exception)
                     {
                         
                     }
